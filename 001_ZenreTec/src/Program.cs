@@ -73,6 +73,7 @@ internal static class Program
         {
             PropertyNamingPolicy = JsonNamingPolicy.CamelCase,
             WriteIndented = false,
+            IgnoreReadOnlyProperties = true,
         };
     }
 }
