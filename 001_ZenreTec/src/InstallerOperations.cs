@@ -11,8 +11,6 @@ namespace ZenreTec;
 /// </summary>
 internal sealed class InstallerOperations
 {
-    private static readonly string[] ServiceNames = { "GarrobexCore", "GarrobexEngineV2", "GarrobexEngineUpdater" };
-
     private readonly Action<string> log;
 
     public InstallerOperations(Action<string> log)
@@ -36,7 +34,7 @@ internal sealed class InstallerOperations
 
     public async Task InstallOrUpdateAsync(InstallerConfig config, CancellationToken cancellationToken)
     {
-        await RemoveServicesAsync(cancellationToken);
+        await RemoveServicesAsync(config, cancellationToken);
         if (config.CleanInstall)
         {
             DeleteFolders(config.ProgramFilesRoot, config.IntegracaoMixAppInstallDir, config.ProgramDataRoot, config.IntegracaoMixBackendRoot);
@@ -92,7 +90,7 @@ internal sealed class InstallerOperations
 
     public async Task UninstallAsync(InstallerConfig config, CancellationToken cancellationToken)
     {
-        await RemoveServicesAsync(cancellationToken);
+        await RemoveServicesAsync(config, cancellationToken);
         if (config.RemoveProgramFiles)
         {
             DeleteFolders(config.ProgramFilesRoot, config.IntegracaoMixAppInstallDir);
@@ -126,9 +124,9 @@ internal sealed class InstallerOperations
     /// <summary>
     /// Stops and deletes the services; on a first install they don't exist yet, so failures are ignored.
     /// </summary>
-    private async Task RemoveServicesAsync(CancellationToken cancellationToken)
+    private async Task RemoveServicesAsync(InstallerConfig config, CancellationToken cancellationToken)
     {
-        foreach (var service in ServiceNames)
+        foreach (var service in Components(config).Select(component => component.Service).OfType<string>())
         {
             log($"Removendo servico {service}...");
             await RunServiceControlAsync(false, cancellationToken, "stop", service);
